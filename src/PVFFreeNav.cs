@@ -7,7 +7,7 @@ using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 using NinjaTrader.Gui.Chart;
 #endregion
-namespace NinjaTrader.NinjaScript.Indicators
+namespace NinjaTrader.NinjaScript
 {
 	/// <summary>
 	/// Pans the price axis by dragging, resets automatic scaling on double-click, zooms bar spacing

@@ -919,3 +919,46 @@ namespace NinjaTrader.NinjaScript.Indicators
         #endregion
     }
 }
+
+namespace NinjaTrader.NinjaScript
+{
+    // Chart navigation modes for UiMode: the host's native behaviour, or the free navigation (PVFFreeNav).
+    public enum PVFUiMode { Nativa, Libre }
+
+    // Side filter for the signal patterns.
+    public enum PVFSignalSide { Alcistas, Bajistas, Ambos }
+
+    /// <summary>
+    /// Shows each UiMode as its text in the property grid and turns each text back into its mode.
+    /// </summary>
+    public class PVFUiModeConverter : TypeConverter
+    {
+        private const string NativaText = "Interfaz nativa de NinjaTrader";
+        private const string LibreText = "Interfaz libre";
+
+        public override bool GetStandardValuesSupported(ITypeDescriptorContext context) { return true; }
+        public override bool GetStandardValuesExclusive(ITypeDescriptorContext context) { return true; }
+        public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+        {
+            return new StandardValuesCollection(new[] { NativaText, LibreText });
+        }
+
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            string text = value as string;
+            if (text == NativaText) return PVFUiMode.Nativa;
+            if (text == LibreText) return PVFUiMode.Libre;
+            return base.ConvertFrom(context, culture, value);
+        }
+        public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+        {
+            if (destinationType == typeof(string) && value is PVFUiMode)
+                return (PVFUiMode)value == PVFUiMode.Libre ? LibreText : NativaText;
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+    }
+}
