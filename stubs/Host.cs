@@ -86,12 +86,8 @@ namespace NinjaTrader.Gui.Tools
 	{
 		public SimpleFont(string family, double size)
 		{
-			Family = family;
-			Size = size;
 		}
 
-		public string Family { get; private set; }
-		public double Size { get; private set; }
 		public bool Bold { get; set; }
 	}
 }

@@ -238,29 +238,29 @@ namespace NinjaTrader.NinjaScript.DrawingTools
 	// Each call records a drawing under its tag on the owner, replacing one of the same tag.
 	public static class Draw
 	{
-		public static DrawingTool TriangleUp(Indicators.Indicator owner, string tag, bool isAutoScale, int barsAgo, double y, Brush brush)
+		public static void TriangleUp(Indicators.Indicator owner, string tag, bool isAutoScale, int barsAgo, double y, Brush brush)
 		{
-			return Add(owner, tag, "TriangleUp", Point(owner, barsAgo, y));
+			Add(owner, tag, "TriangleUp", Point(owner, barsAgo, y));
 		}
 
-		public static DrawingTool TriangleDown(Indicators.Indicator owner, string tag, bool isAutoScale, int barsAgo, double y, Brush brush)
+		public static void TriangleDown(Indicators.Indicator owner, string tag, bool isAutoScale, int barsAgo, double y, Brush brush)
 		{
-			return Add(owner, tag, "TriangleDown", Point(owner, barsAgo, y));
+			Add(owner, tag, "TriangleDown", Point(owner, barsAgo, y));
 		}
 
-		public static DrawingTool Rectangle(Indicators.Indicator owner, string tag, bool isAutoScale, int startBarsAgo, double startY, int endBarsAgo, double endY, Brush brush, Brush areaBrush, int areaOpacity)
+		public static void Rectangle(Indicators.Indicator owner, string tag, bool isAutoScale, int startBarsAgo, double startY, int endBarsAgo, double endY, Brush brush, Brush areaBrush, int areaOpacity)
 		{
-			return Add(owner, tag, "Rectangle", Point(owner, startBarsAgo, startY) + " - " + Point(owner, endBarsAgo, endY));
+			Add(owner, tag, "Rectangle", Point(owner, startBarsAgo, startY) + " - " + Point(owner, endBarsAgo, endY));
 		}
 
-		public static DrawingTool Text(Indicators.Indicator owner, string tag, bool isAutoScale, string text, int barsAgo, double y, int yPixelOffset, Brush textBrush, SimpleFont font, System.Windows.TextAlignment alignment, Brush outlineBrush, Brush areaBrush, int areaOpacity)
+		public static void Text(Indicators.Indicator owner, string tag, bool isAutoScale, string text, int barsAgo, double y, int yPixelOffset, Brush textBrush, SimpleFont font, System.Windows.TextAlignment alignment, Brush outlineBrush, Brush areaBrush, int areaOpacity)
 		{
-			return Add(owner, tag, "Text", Point(owner, barsAgo, y));
+			Add(owner, tag, "Text", Point(owner, barsAgo, y));
 		}
 
-		public static DrawingTool TextFixed(Indicators.Indicator owner, string tag, string text, TextPosition textPosition, Brush textBrush, SimpleFont font, Brush outlineBrush, Brush areaBrush, int areaOpacity)
+		public static void TextFixed(Indicators.Indicator owner, string tag, string text, TextPosition textPosition, Brush textBrush, SimpleFont font, Brush outlineBrush, Brush areaBrush, int areaOpacity)
 		{
-			return Add(owner, tag, "TextFixed", textPosition.ToString());
+			Add(owner, tag, "TextFixed", textPosition.ToString());
 		}
 
 		private static string Point(Indicators.Indicator owner, int barsAgo, double y)
@@ -268,11 +268,9 @@ namespace NinjaTrader.NinjaScript.DrawingTools
 			return "bar " + (owner.CurrentBar - barsAgo) + " @ " + y;
 		}
 
-		private static DrawingTool Add(Indicators.Indicator owner, string tag, string kind, string anchor)
+		private static void Add(Indicators.Indicator owner, string tag, string kind, string anchor)
 		{
-			DrawingTool tool = new DrawingTool(tag, kind, anchor);
-			owner.DrawObjects[tag] = tool;
-			return tool;
+			owner.DrawObjects[tag] = new DrawingTool(tag, kind, anchor);
 		}
 	}
 }
