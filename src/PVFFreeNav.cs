@@ -366,7 +366,7 @@ namespace NinjaTrader.NinjaScript
 				// Partial deltas accumulate until a whole unit of 40 is reached. Division
 				// truncates toward zero, so the remainder keeps its sign. Example: -50 gives -1
 				// slot with -10 carried over.
-				hwheelAccum += (int)wheel;
+				hwheelAccum += wheel;
 				int slots = hwheelAccum / HWHEEL_UNIT;
 				if (slots != 0)
 				{

@@ -289,7 +289,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 if (High[0] > lv.Val)   // broken when strictly above
                 {
                     if (ShowPivotHigh && cb - lv.Bar <= PivotLookback)
-                        EnqueueBrokenSeg(lv.Val, lv.Bar, cb, true, (float)PivotWidth);
+                        EnqueueBrokenSeg(lv.Val, lv.Bar, cb, true, PivotWidth);
                     arrUp.RemoveAt(i);
                 }
             }
@@ -309,7 +309,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 if (Low[0] < lv.Val)    // broken when strictly below
                 {
                     if (ShowPivotLow && cb - lv.Bar <= PivotLookback)
-                        EnqueueBrokenSeg(lv.Val, lv.Bar, cb, false, (float)PivotWidth);
+                        EnqueueBrokenSeg(lv.Val, lv.Bar, cb, false, PivotWidth);
                     arrDn.RemoveAt(i);
                 }
             }
