@@ -406,8 +406,7 @@ namespace NinjaTrader.NinjaScript
 							null, new Type[] { typeof(DateTime), typeof(bool) }, null);
 					if (miScrollToTime != null)
 					{
-						object[] args = new object[] { cc.GetTimeBySlotIndex(target), true };
-						miScrollToTime.Invoke(cc, args);
+						miScrollToTime.Invoke(cc, new object[] { cc.GetTimeBySlotIndex(target), true });
 						return;
 					}
 				}

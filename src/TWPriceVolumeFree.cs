@@ -540,8 +540,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                     // the triangle needing 22 px, 22 px wins.
                     float centerY = sl.Bull ? Math.Max(labelAnchor, triCenter + 4 + halfH) : Math.Min(labelAnchor, triCenter - 4 - halfH);
                     if (centerY < panelTop || centerY > panelBottom) continue;
-                    float pad = halfH;
-                    float bandTop = centerY - pad, bandBottom = centerY + pad;
+                    float bandTop = centerY - halfH, bandBottom = centerY + halfH;
 
                     // Horizontal collision with neighbours: nearest crossing candle edge
                     // leftwards / rightwards; when no free space exists, the text stays centred.
