@@ -624,32 +624,32 @@ namespace NinjaTrader.NinjaScript.Indicators
             bool bull_1 = Low[0] < Low[1] && Open[0] > High[0] - r0 / 4 && Close[0] > High[0] - r0 / 4;
             bool bull_2 = BearCandle(1) && WideRange(1) && Close[0] > High[1] - Rng(1) / 4 && BullCandle(0) && Low[0] < Low[1];
             bool bull_3 = WideRange(2) && BearCandle(2) && CloseLowerThird(2) && BearCandle(1) && Low[1] < Low[2] && Close[0] > (High[2] + Low[2]) / 2.0 && BullCandle(0);
-            bool bull_5 = SowBar(1) && BullCandle(0) && Close[0] > High[1];
+            bool bull_4 = SowBar(1) && BullCandle(0) && Close[0] > High[1];
             // MIN(Low,10)[1] is the lowest low of the 10 bars before this one, so the current bar
             // must take out that low and still close up.
-            bool bull_6 = Low[0] < MIN(Low, 10)[1] && Close[0] > Close[1] && BullCandle(0);
-            bool bull_7 = SosBar(0);
+            bool bull_5 = Low[0] < MIN(Low, 10)[1] && Close[0] > Close[1] && BullCandle(0);
+            bool bull_6 = SosBar(0);
 
             bool bear_1 = High[0] > High[1] && Open[0] < Low[0] + r0 / 4 && Close[0] < Low[0] + r0 / 4;
             bool bear_2 = BullCandle(1) && WideRange(1) && Close[0] < Low[1] + Rng(1) / 4 && BearCandle(0) && High[0] > High[1];
             bool bear_3 = WideRange(2) && BullCandle(2) && CloseUpperThird(2) && High[1] > High[2] && Close[0] < Low[2] && BearCandle(0);
-            bool bear_5 = SosBar(1) && BearCandle(0) && Close[0] < Low[1];
-            bool bear_6 = High[0] > MAX(High, 10)[1] && Close[0] < Close[1] && BearCandle(0);
-            bool bear_7 = SowBar(0);
+            bool bear_4 = SosBar(1) && BearCandle(0) && Close[0] < Low[1];
+            bool bear_5 = High[0] > MAX(High, 10)[1] && Close[0] < Close[1] && BearCandle(0);
+            bool bear_6 = SowBar(0);
 
             // Signal flags = side filter && pattern toggle && pattern.
             bool bRT_1 = isBull && ShowR1 && bull_1;
             bool bRT_2 = isBull && ShowR2 && bull_2;
             bool bRT_3 = isBull && ShowR3 && bull_3;
-            bool bRT_4 = isBull && ShowR4 && bull_5;
-            bool bRT_5 = isBull && ShowSpringUpthrust && bull_6;
-            bool bRT_6 = isBull && ShowSosSow && bull_7;
+            bool bRT_4 = isBull && ShowR4 && bull_4;
+            bool bRT_5 = isBull && ShowSpringUpthrust && bull_5;
+            bool bRT_6 = isBull && ShowSosSow && bull_6;
             bool sRT_1 = isBear && ShowR1 && bear_1;
             bool sRT_2 = isBear && ShowR2 && bear_2;
             bool sRT_3 = isBear && ShowR3 && bear_3;
-            bool sRT_4 = isBear && ShowR4 && bear_5;
-            bool sRT_5 = isBear && ShowSpringUpthrust && bear_6;
-            bool sRT_6 = isBear && ShowSosSow && bear_7;
+            bool sRT_4 = isBear && ShowR4 && bear_4;
+            bool sRT_5 = isBear && ShowSpringUpthrust && bear_5;
+            bool sRT_6 = isBear && ShowSosSow && bear_6;
 
             string bText = "";
             if (bRT_1) bText = AddName(bText, "R1");
