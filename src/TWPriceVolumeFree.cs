@@ -151,7 +151,6 @@ namespace NinjaTrader.NinjaScript.Indicators
             {
                 if (freeNav == null)
                     freeNav = new PVFFreeNav("TW Price & Volume - FREE", delegate (string m, LogLevel l) { try { NinjaScript.Log(m, l); } catch { } });
-                // Libre navigation self-manages scaling and scroll/zoom: NT's native scaling stays OFF.
                 freeNav.Enabled = (UiMode == PVFUiMode.Libre);
                 // In Libre mode, freeNav handles scaling itself, so NinjaTrader's auto scale must
                 // stay off.
@@ -277,8 +276,8 @@ namespace NinjaTrader.NinjaScript.Indicators
                 DrawPivotMarker(true, barAbs, val);
             }
             // Levels older than PivotLookback bars are dropped before the break test, so an old
-            // level that is broken now never produces a segment. The lookback check at line 265 is
-            // therefore always true on that path.
+            // level that is broken now never produces a segment. The lookback check in the break loop
+            // below is therefore always true on that path.
             for (int i = arrUp.Count - 1; i >= 0; i--) if (cb - arrUp[i].Bar > PivotLookback) arrUp.RemoveAt(i);
             // The loop walks backwards so RemoveAt(i) does not skip the next element. Each level
             // breaks at most once and is removed immediately, so it yields at most one segment.
@@ -730,7 +729,6 @@ namespace NinjaTrader.NinjaScript.Indicators
                     // bar. The label's anchor (bars-ago and the low) is left as last drawn.
                     if (nHi == hi && nLo == lo)
                     {
-                        // Range unchanged: only the box is extended, the label stays.
                         Draw.Rectangle(this, tag, false, CurrentBar - startBar, hi, CB, lo, Brushes.Transparent, col, 14);
                         return;
                     }
